@@ -9,7 +9,6 @@ using DuelRenown.Patches;
 using ModLib.Attributes;
 using TaleWorlds.Localization;
 using SandBox;
-using System.Reflection;
 
 namespace DuelRenown
 {
