@@ -124,6 +124,10 @@ namespace DuelRenown.Tests
         {
             Load(null);
             var mission = Duel(12, won: false);
+            // A later battle, won, is no duel.
+            Agent.Main.Active = true;
+            new MissionLogic().ShowBattleResults();
+            mission.StartBossFightDuelMode();
             Agent.Main = null;
             mission.ShowBattleResults();
             Assert.Equal(0f, Hero.MainHero.Renown);

@@ -17,7 +17,7 @@ namespace DuelRenown.Patches
     {
         /// <summary>
         /// Both flags are static and shared across missions; they are reset only by the duel start
-        /// and by the reward step.
+        /// and by the results screen.
         /// </summary>
         public static bool duelMode = false;
         public static bool applied = false;
@@ -73,10 +73,10 @@ namespace DuelRenown.Patches
                     InformationManager.DisplayMessage(new InformationMessage("The surviving bandits reveal their most valuable treasure."));
                 }
                 BossFightDuelPatch.applied = true;
-                // Clearing duelMode means later battle result screens in other missions give
-                // nothing.
-                BossFightDuelPatch.duelMode = false;
             }
+            // Clearing duelMode on any results screen, won or lost, means later battle result
+            // screens in other missions give nothing.
+            BossFightDuelPatch.duelMode = false;
         }
 
         public static void GetExtraPrize(int maxVal)
