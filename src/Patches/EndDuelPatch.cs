@@ -47,7 +47,7 @@ namespace DuelRenown.Patches
                 {
                     float baseRenown = Settings.Instance.RenownAmount;
                     float trMult = Settings.Instance.RenownCalcMult;
-                    float TotalRenown = baseRenown + (trMult * (float)(InitialTroops));
+                    float TotalRenown = baseRenown + (trMult * InitialTroops);
                     GainRenownAction.Apply(Hero.MainHero, TotalRenown, false);
                     InformationManager.DisplayMessage(new InformationMessage("Your valor is noted, and word spreads."));
                 }
@@ -85,7 +85,6 @@ namespace DuelRenown.Patches
             // Loop runs until exactly this many items pass the value check.
             int howMuchToDrop = Settings.Instance.DropsNum;
             int counter = 0;
-            int attemptCount = 0;
             int roundCheck = 1;
             while (valLess)
             {
@@ -93,7 +92,7 @@ namespace DuelRenown.Patches
                 // as likely to be picked.
                 ItemObject item = Game.Current.ObjectManager.GetObject<ItemObject>((new[] { "aserai_2haxe_2_t4", "aserai_2haxe_3_t5", "aserai_archer_armor", "aserai_noble_sword_2_t5", "aserai_robe_c_chain", "aserai_sword_7_t5", "banded_leather_over_mail", "battania_2hsword_3_t3", "battania_horse_harness_scaled", "battania_noble_armor", "battania_noble_sword_1_t5", "battania_warlord_boots", "battania_warlord_bracers", "battania_warlord_pauldrons", "battania_woodland_chainmail", "chain_barding", "crossbow_d", "crossbow_f", "crossbow_g", "decorated_imperial_boots", "decorated_imperial_gauntlets", "decorated_nordic_hauberk", "desert_scale_shoulders", "eastern_lamellar_armor", "empire_horseman_armor", "empire_noble_sword_1_t5", "empire_noble_sword_2_t5", "empire_sword_6_t5", "full_helm_over_arming_coif", "generic_javelin_1_t3", "half_mail_and_plate_barding", "half_scale_barding", "halfchain_barding", "hooked_axe_t4", "imperial_lamellar_shoulders", "imperial_lamellar_shoulders", "imperial_mail_vest", "ironlame_feathered_spangenhelm_over_leather", "ironlame_nasalhelm_over_imperial_mail", "khuzait_noble_sword_2_t5", "kilt_over_plated_leather", "lamellar_plate_boots", "lordly_mail_mitten", "mail_and_plate_barding", "mail_mitten", "mail_shirt", "noble_bow", "noble_horse", "noble_long_bow", "nordic_hauberk", "nordic_sloven_over_mail", "northern_2hsword_t4", "northern_javelin_2_t3", "northern_javelin_3_t4", "northern_plated_boots", "northern_plated_gloves", "oval_shield", "pauldron_cape_a", "peasant_maul_t1", "piercing_arrows", "plumed_helmet", "plumed_lamellar_helmet", "ranger_mail", "red_coat_over_mail", "reinforced_mail_mitten", "spiked_helmet", "steel_round_shield", "steppe_war_bow", "stronger_eastern_wicker_shield", "studded_steppe_barding", "sturgia_2haxe_1_t4", "sturgia_2haxe_2_t5", "sturgia_polearm_1_t5", "sturgia_sword_5_t5", "sturgian_helmet_b_open", "sturgian_helmet_open", "vlandia_2haxe_1_t4", "vlandia_chainmail", "vlandia_noble_sword_1_t5", "vlandia_noble_sword_2_t5", "vlandia_sword_3_t4", "western_2hsword_t3", "western_2hsword_t4", "western_javelin_2_t3", "white_coat_over_mail", "woodland_longbow"}).GetRandomElement());
                 // Non-short-circuit OR; an item passes when under the cap or when the cap is off.
-                if (item.Value <= (maxVal) | maxVal == 0)
+                if (item.Value <= maxVal | maxVal == 0)
                 {
                     counter++;
                     // If there is no player map event, the item is counted but not added anywhere.
@@ -112,7 +111,6 @@ namespace DuelRenown.Patches
                         roundCheck = 0;
                     }
                 }
-                attemptCount++;
                 roundCheck++;
             }
         }
@@ -129,8 +127,7 @@ namespace DuelRenown.Patches
             // Private field read by reflection; it is indexed by battle side, so the defender
             // entry holds the hideout troops.
             var myList = (IList)typeof(HideoutMissionController).GetField("_missionSides", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(__instance);
-            BattleSideEnum internalSide = BattleSideEnum.Defender;
-            var side = myList[(int)internalSide];
+            var side = myList[(int)BattleSideEnum.Defender];
             // NumberOfActiveTroops on the private nested MissionSide type gives the defender count
             // at this moment.
             troopCount = (int)typeof(HideoutMissionController).GetNestedType("MissionSide", BindingFlags.NonPublic).GetProperty("NumberOfActiveTroops", BindingFlags.Instance | BindingFlags.Public).GetValue(side);
