@@ -54,12 +54,12 @@ namespace DuelRenown.Patches
                 // Loot
                 if (Settings.Instance.LootEnabled)
                 {
-                    double itemToRandNum = 3.1;
+                    double valueCapScale = 3.1;
                     int minTroops = Settings.Instance.TroopMinNum;
                     // Both cap inputs are scaled by 3.1 and floored, e.g. 1000 becomes 3100 and
                     // 4000 becomes 12400.
-                    int troopValMult = Convert.ToInt32(Math.Floor(Settings.Instance.TroopCalcMult * itemToRandNum));
-                    int lootValMin = Convert.ToInt32(Math.Floor(Settings.Instance.LootMinValue * itemToRandNum));
+                    int troopValMult = Convert.ToInt32(Math.Floor(Settings.Instance.TroopCalcMult * valueCapScale));
+                    int lootValMin = Convert.ToInt32(Math.Floor(Settings.Instance.LootMinValue * valueCapScale));
                     // Clamped at zero so fewer troops than the cutoff never lowers the cap below
                     // the base.
                     int troopToVal = Math.Max(InitialTroops - minTroops, 0);
@@ -81,12 +81,12 @@ namespace DuelRenown.Patches
 
         public static void GetExtraPrize(int maxVal)
         {
-            bool valLess = true;
+            bool keepDrawing = true;
             // Loop runs until exactly this many items pass the value check.
             int howMuchToDrop = Settings.Instance.DropsNum;
             int counter = 0;
             int roundCheck = 1;
-            while (valLess)
+            while (keepDrawing)
             {
                 // Each attempt draws from a fixed list of item IDs; a name listed twice is twice
                 // as likely to be picked.
@@ -99,7 +99,7 @@ namespace DuelRenown.Patches
                     MapEvent.PlayerMapEvent?.ItemRosterForPlayerLootShare(PartyBase.MainParty).AddToCounts(item, 1, true);
                     if (counter >= howMuchToDrop)
                     {
-                        valLess = false;
+                        keepDrawing = false;
                     }
                 }
                 if (maxVal > 0) {
@@ -126,8 +126,8 @@ namespace DuelRenown.Patches
         {
             // Private field read by reflection; it is indexed by battle side, so the defender
             // entry holds the hideout troops.
-            var myList = (IList)typeof(HideoutMissionController).GetField("_missionSides", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(__instance);
-            var side = myList[(int)BattleSideEnum.Defender];
+            var missionSides = (IList)typeof(HideoutMissionController).GetField("_missionSides", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(__instance);
+            var side = missionSides[(int)BattleSideEnum.Defender];
             // NumberOfActiveTroops on the private nested MissionSide type gives the defender count
             // at this moment.
             troopCount = (int)typeof(HideoutMissionController).GetNestedType("MissionSide", BindingFlags.NonPublic).GetProperty("NumberOfActiveTroops", BindingFlags.Instance | BindingFlags.Public).GetValue(side);
