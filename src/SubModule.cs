@@ -34,7 +34,7 @@ namespace DuelRenown
             // The settings store is initialised for this mod folder before any settings are read
             // from it.
             FileDatabase.Initialise(ModFolder);
-            var settings = FileDatabase.Get<Settings>("DuelRenownSettings");
+            var settings = FileDatabase.Get<Settings>(Settings.InstanceID);
             // A missing or unreadable saved file yields null, so defaults are registered instead
             // and the menu always has an instance.
             if (settings == null)
